@@ -1,10 +1,10 @@
 using System;
 
-public partial class ArgumentInvoker
+public partial class ValueConverter
 {
     private sealed partial class Int32Value : Frame
     {
-        public override object ChangeType(Type targetType, bool isUnsigned)
+        public override object CastTo(Type targetType, bool isUnsigned)
         {
             if (targetType == typeof(IntPtr))
             {
@@ -73,7 +73,7 @@ public partial class ArgumentInvoker
             longValue = value;
         }
 
-        public override Type GetClrType()
+        public override Type GetNativeType()
         {
             return typeof(long);
         }
@@ -91,7 +91,7 @@ public partial class ArgumentInvoker
             return new UInt64Value((ulong)longValue);
         }
 
-        public override Operand Clone()
+        public override Operand Copy()
         {
             return new Int64Value(longValue);
         }
@@ -167,7 +167,7 @@ public partial class ArgumentInvoker
             return longValue;
         }
 
-        public override IntPtr ToIntPtr()
+        public override IntPtr ToNativeInt()
         {
             if (IntPtr.Size == 4)
             {
@@ -177,7 +177,7 @@ public partial class ArgumentInvoker
             return new IntPtr(longValue);
         }
 
-        public override UIntPtr ToUIntPtr()
+        public override UIntPtr ToNativeUInt()
         {
             // On a 32-bit process this keeps only the low 32 bits, zero-extended. On 64-bit, the
             // bits pass through and -1 becomes ulong.MaxValue.
@@ -185,7 +185,7 @@ public partial class ArgumentInvoker
             return new UIntPtr((ulong)value);
         }
 
-        public override object ChangeType(Type targetType, bool isUnsigned)
+        public override object CastTo(Type targetType, bool isUnsigned)
         {
             if (targetType == typeof(IntPtr))
             {
@@ -236,7 +236,7 @@ public partial class ArgumentInvoker
         /// </summary>
         private float floatValue;
 
-        public override Type GetClrType()
+        public override Type GetNativeType()
         {
             return typeof(float);
         }
@@ -246,7 +246,7 @@ public partial class ArgumentInvoker
             return TypeCode.Single;
         }
 
-        public override Operand Clone()
+        public override Operand Copy()
         {
             return new FloatValue(floatValue);
         }
@@ -323,7 +323,7 @@ public partial class ArgumentInvoker
             return floatValue;
         }
 
-        public override IntPtr ToIntPtr()
+        public override IntPtr ToNativeInt()
         {
             if (IntPtr.Size == 4)
             {
@@ -332,7 +332,7 @@ public partial class ArgumentInvoker
             return new IntPtr((long)floatValue);
         }
 
-        public override UIntPtr ToUIntPtr()
+        public override UIntPtr ToNativeUInt()
         {
             if (IntPtr.Size == 4)
             {
@@ -341,7 +341,7 @@ public partial class ArgumentInvoker
             return new UIntPtr((ulong)floatValue);
         }
 
-        public override object ChangeType(Type targetType, bool isUnsigned)
+        public override object CastTo(Type targetType, bool isUnsigned)
         {
             if (targetType == typeof(IntPtr))
             {
@@ -390,7 +390,7 @@ public partial class ArgumentInvoker
             doubleValue = value;
         }
 
-        public override Type GetClrType()
+        public override Type GetNativeType()
         {
             return typeof(double);
         }
@@ -400,7 +400,7 @@ public partial class ArgumentInvoker
             return TypeCode.Double;
         }
 
-        public override Operand Clone()
+        public override Operand Copy()
         {
             return new DoubleValue(doubleValue);
         }
@@ -490,7 +490,7 @@ public partial class ArgumentInvoker
             return doubleValue;
         }
 
-        public override IntPtr ToIntPtr()
+        public override IntPtr ToNativeInt()
         {
             if (IntPtr.Size == 4)
             {
@@ -499,7 +499,7 @@ public partial class ArgumentInvoker
             return new IntPtr((long)doubleValue);
         }
 
-        public override UIntPtr ToUIntPtr()
+        public override UIntPtr ToNativeUInt()
         {
             // The pointer width is taken from IntPtr.Size, matching the other holders.
             if (IntPtr.Size != 4)
