@@ -93,6 +93,9 @@ public partial class ValueConverter {
 	}
 	private sealed partial class Int16Value : Operand {
 		private short shortValue;
+		public Int16Value(short value) {
+			shortValue = value;
+		}
 		public override Type GetNativeType() {
 			return typeof(short);
 		}
@@ -136,6 +139,9 @@ public partial class ValueConverter {
 	}
 	private sealed partial class UInt16Value : Operand {
 		private ushort ushortValue;
+		public UInt16Value(ushort value) {
+			ushortValue = value;
+		}
 		public override Type GetNativeType() {
 			return typeof(ushort);
 		}
@@ -173,6 +179,9 @@ public partial class ValueConverter {
 	}
 	private sealed partial class BoolValue : Operand {
 		private bool boolValue;
+		public BoolValue(bool value) {
+			boolValue = value;
+		}
 		public override Type GetNativeType() {
 			return typeof(bool);
 		}
@@ -200,6 +209,9 @@ public partial class ValueConverter {
 	}
 	private sealed partial class CharValue : Operand {
 		private char charValue;
+		public CharValue(char value) {
+			charValue = value;
+		}
 		public override Type GetNativeType() {
 			return typeof(char);
 		}
@@ -278,6 +290,9 @@ public partial class ValueConverter {
 	}
 	private sealed partial class SByteValue : Operand {
 		private sbyte sbyteValue;
+		public SByteValue(sbyte value) {
+			sbyteValue = value;
+		}
 		public override Type GetNativeType() {
 			return typeof(sbyte);
 		}
@@ -315,6 +330,9 @@ public partial class ValueConverter {
 	}
 	private sealed partial class UInt32Value : Operand {
 		private uint uintValue;
+		public UInt32Value(uint value) {
+			uintValue = value;
+		}
 		public override Type GetNativeType() {
 			return typeof(uint);
 		}
@@ -434,6 +452,10 @@ public partial class ValueConverter {
 		private object boxedObject;
 		private Type boxedType;
 		private Operand innerValue;
+		public PointerValue(object value, Type type) {
+			boxedType = type;
+			SetValue(value);
+		}
 		/// <summary>
 		/// Turns a boxed System.Reflection.Pointer into an integer holder of its address; null
 		/// gives address zero.
@@ -590,6 +612,9 @@ public partial class ValueConverter {
 	}
 	private sealed partial class DelegatingValue : PrimitiveValueBase {
 		private Operand innerValue;
+		public DelegatingValue(Operand value) {
+			innerValue = value;
+		}
 		public override Type GetNativeType() {
 			return innerValue.GetNativeType();
 		}
@@ -614,6 +639,10 @@ public partial class ValueConverter {
 	private sealed partial class ChainedAccessor : PrimitiveValueBase {
 		private Operand firstValue;
 		private Operand secondValue;
+		public ChainedAccessor(Operand first, Operand second) {
+			firstValue = first;
+			secondValue = second;
+		}
 		public override Type GetNativeType() {
 			return firstValue.GetNativeType();
 		}

@@ -172,6 +172,11 @@ public partial class ValueConverter
     private IntPtr pointer;
     private ValueConverter.Operand inner;
 
+    public NativeIntAccessor(IntPtr pointer)
+    {
+      this.SetValue(pointer);
+    }
+
     private static ValueConverter.Operand WrapIntPtr(IntPtr value)
     {
       // Picks the operand width from the process bitness so the numeric conversions below follow
@@ -291,6 +296,11 @@ public partial class ValueConverter
     private UIntPtr pointer;
     private ValueConverter.Operand inner;
 
+    public NativeUIntAccessor(UIntPtr pointer)
+    {
+      this.SetValue(pointer);
+    }
+
     private static ValueConverter.Operand WrapUIntPtr(UIntPtr value)
     {
       // On a 32-bit process the unsigned pointer is reinterpreted as a signed int, so 0xFFFFFFFF
@@ -408,6 +418,11 @@ public partial class ValueConverter
   {
     private Enum enumValue;
     private ValueConverter.Operand inner;
+
+    public EnumAccessor(Enum value)
+    {
+      this.SetValue(value);
+    }
 
     /// <summary>
     /// Maps an enum onto the interpreter's two integer widths by its underlying type; any other
@@ -556,6 +571,12 @@ public partial class ValueConverter
   {
     private IntPtr pointer;
     private Type type;
+
+    public PointerOperand(IntPtr pointer, Type type)
+    {
+      this.pointer = pointer;
+      this.type = type;
+    }
 
     public override Type GetNativeType()
     {

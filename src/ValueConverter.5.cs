@@ -4,6 +4,117 @@ public partial class ValueConverter
 {
     private sealed partial class Int32Value : Frame
     {
+        private int intValue;
+
+        public Int32Value(int value)
+        {
+            intValue = value;
+        }
+
+        public override Type GetNativeType()
+        {
+            return typeof(int);
+        }
+
+        public override TypeCode GetTypeCode()
+        {
+            return TypeCode.Int32;
+        }
+
+        /// <summary>
+        /// Reinterprets the bits as unsigned, so -1 becomes uint.MaxValue.
+        /// </summary>
+        public override Operand Normalize()
+        {
+            return new UInt32Value((uint)intValue);
+        }
+
+        public override Operand Copy()
+        {
+            return new Int32Value(intValue);
+        }
+
+        public override object GetValue()
+        {
+            return intValue;
+        }
+
+        public override void SetValue(object value)
+        {
+            intValue = Convert.ToInt32(value);
+        }
+
+        public override bool ToBoolean()
+        {
+            return intValue != 0;
+        }
+
+        public override char ToChar()
+        {
+            return (char)intValue;
+        }
+
+        public override byte ToByte()
+        {
+            return (byte)intValue;
+        }
+
+        public override sbyte ToSByte()
+        {
+            return (sbyte)intValue;
+        }
+
+        public override short ToInt16()
+        {
+            return (short)intValue;
+        }
+
+        public override int ToInt322()
+        {
+            return intValue;
+        }
+
+        public override long ToInt642()
+        {
+            return intValue;
+        }
+
+        public override ushort ToUInt16()
+        {
+            return (ushort)intValue;
+        }
+
+        public override uint ToUInt32()
+        {
+            return (uint)intValue;
+        }
+
+        public override ulong ToUInt64()
+        {
+            // Zero-extends through uint, so -1 becomes 4294967295.
+            return (uint)intValue;
+        }
+
+        public override float ToSingle()
+        {
+            return intValue;
+        }
+
+        public override double ToDouble()
+        {
+            return intValue;
+        }
+
+        public override IntPtr ToNativeInt()
+        {
+            return new IntPtr(intValue);
+        }
+
+        public override UIntPtr ToNativeUInt()
+        {
+            return new UIntPtr((uint)intValue);
+        }
+
         public override object CastTo(Type targetType, bool isUnsigned)
         {
             if (targetType == typeof(IntPtr))
@@ -235,6 +346,11 @@ public partial class ValueConverter
         /// out-of-range results are unspecified.
         /// </summary>
         private float floatValue;
+
+        public FloatValue(float value)
+        {
+            floatValue = value;
+        }
 
         public override Type GetNativeType()
         {
