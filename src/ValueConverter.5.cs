@@ -159,9 +159,7 @@ public partial class ValueConverter
                     // reading sign-extends to -1L.
                     return isUnsigned ? (long)(uint)intValue : intValue;
                 case TypeCode.UInt64:
-                    // The result is a boxed uint, not a ulong, so callers asking for UInt64
-                    // receive a 32-bit value.
-                    return isUnsigned ? (uint)intValue : checked((uint)intValue);
+                    return isUnsigned ? (ulong)(uint)intValue : checked((ulong)intValue);
                 case TypeCode.Double:
                     // The unsigned reading maps -1 to 4294967295.0 before widening to double.
                     return isUnsigned ? (double)(uint)intValue : intValue;
@@ -486,10 +484,13 @@ public partial class ValueConverter
                     return checked((int)floatValue);
                 case TypeCode.UInt32:
                     return checked((uint)floatValue);
+                case TypeCode.Int64:
+                    return checked((long)floatValue);
                 case TypeCode.UInt64:
                     return checked((ulong)floatValue);
+                case TypeCode.Double:
+                    return (double)floatValue;
             }
-            // Int64 and Double targets are not handled and fall through to this throw.
             throw new ArgumentException();
         }
     }
@@ -528,9 +529,7 @@ public partial class ValueConverter
 
         public override void SetValue(object value)
         {
-            // This is an unboxing cast, so a boxed int or float throws InvalidCastException rather
-            // than converting.
-            doubleValue = (double)value;
+            doubleValue = Convert.ToDouble(value);
         }
 
         public override bool ToBoolean()
