@@ -128,6 +128,7 @@ public partial class ValueConverter {
 			throw new InvalidOperationException();
 		}
 	}
+	private static readonly TypeCode[] BinaryTypeCodeOrder = { TypeCode.Double, TypeCode.Single, TypeCode.UInt64, TypeCode.Int64, TypeCode.UInt32, TypeCode.Int32 };
 	/// <summary>
 	/// The widest code that either operand gives, in the order Double, Single, UInt64, Int64,
 	/// UInt32, Int32; UInt64 and UInt32 stand for a pointer. Empty when neither gives one.
@@ -135,8 +136,7 @@ public partial class ValueConverter {
 	private TypeCode GetBinaryTypeCode(Operand left, Operand right) {
 		TypeCode leftType = left.GetTypeCode();
 		TypeCode rightType = right.GetTypeCode();
-		TypeCode[] order = { TypeCode.Double, TypeCode.Single, TypeCode.UInt64, TypeCode.Int64, TypeCode.UInt32, TypeCode.Int32 };
-		foreach(TypeCode typeCode in order) {
+		foreach(TypeCode typeCode in BinaryTypeCodeOrder) {
 			if(leftType == typeCode || rightType == typeCode) {
 				return typeCode;
 			}
