@@ -261,7 +261,7 @@ public partial class BinaryOperations {
                 float rightValue = rightOperand.ToSingle();
 
                 float product = leftValue * rightValue;
-                return new DoubleValue(product);
+                return new SingleValue(product);
             }
         case TypeCode.Double: {
                 Operand leftOperand;
@@ -374,13 +374,13 @@ public partial class BinaryOperations {
     }
 
     /// <summary>
-    /// Only the left operand's type code picks the branch, and the right operand is converted to
-    /// match it. Floating-point and pointer operands have no branch and throw.
+    /// The type code shared by both operands picks the branch, as in Divide. Floating-point and
+    /// pointer operands have no branch and throw.
     /// </summary>
     private Operand Remainder(Operand left, Operand right, bool isUnsigned) {
-        TypeCode leftType = left.GetTypeCode();
+        TypeCode resultType = ResolveBinaryType(left, right);
 
-        if (leftType == TypeCode.Int32) {
+        if (resultType == TypeCode.Int32) {
             if (isUnsigned) {
                 uint leftValue = left.ToUInt32();
                 uint rightValue = right.ToUInt32();
@@ -396,7 +396,7 @@ public partial class BinaryOperations {
             return new Int32Value(leftInt % rightInt);
         }
 
-        if (leftType == TypeCode.Int64) {
+        if (resultType == TypeCode.Int64) {
             if (isUnsigned) {
                 ulong leftValue = left.ToUInt64();
                 ulong rightValue = right.ToUInt64();

@@ -131,7 +131,7 @@ public partial class ValueConverter
 			float left = (s ? e.Normalize() : e).ToSingle();
 			float right = (s ? h.Normalize() : h).ToSingle();
 			float product = left * right;
-			return new DoubleValue(product);
+			return new FloatValue(product);
 		}
 		case TypeCode.Double:
 		{
@@ -186,7 +186,7 @@ public partial class ValueConverter
 
 	private Operand Remainder(Operand e, Operand h, bool r)
 	{
-		switch (e.GetTypeCode())
+		switch (this.GetBinaryTypeCode(e, h))
 		{
 		case TypeCode.Int32:
 			if (r)

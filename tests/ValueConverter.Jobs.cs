@@ -16,6 +16,7 @@ public partial class ValueConverter
 	{
 		Assert.Equal((object)4, Subtract(new Int32Value(7), new Int32Value(3), false, false).GetValue());
 		Assert.Equal((object)21L, Multiply(new Int64Value(7), new Int64Value(3), false, false).GetValue());
+		Assert.Equal((object)6f, Multiply(new FloatValue(2f), new FloatValue(3f), false, false).GetValue());
 		Assert.Equal((object)2.5, Divide(new DoubleValue(5), new Int32Value(2), false).GetValue());
 		Assert.Equal((object)(-1), Remainder(new Int32Value(-7), new Int32Value(3), false).GetValue());
 
