@@ -317,8 +317,8 @@ public partial class ValueConverter
                 case TypeCode.Int16:
                     return isUnsigned ? checked((short)(ulong)longValue) : checked((short)longValue);
                 case TypeCode.UInt16:
-                    // This unsigned path truncates to the low 32 bits before the checked ushort
-                    // cast. For example, 0x1_0000_0005 yields 5 rather than throwing.
+                    // The uint cast is inside checked too, so 0x1_0000_0005 throws rather than
+                    // yielding 5.
                     return isUnsigned ? checked((ushort)(uint)longValue) : checked((ushort)longValue);
                 case TypeCode.Int32:
                     return isUnsigned ? checked((int)checked((ulong)longValue)) : checked((int)longValue);
