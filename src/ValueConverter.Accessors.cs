@@ -230,14 +230,14 @@ public partial class ValueConverter
       return this.inner.ToInt16();
     }
 
-    public override int ToInt322()
+    public override int ToInt32()
     {
-      return this.inner.ToInt322();
+      return this.inner.ToInt32();
     }
 
-    public override long ToInt642()
+    public override long ToInt64()
     {
-      return this.inner.ToInt642();
+      return this.inner.ToInt64();
     }
 
     public override byte ToByte()
@@ -353,14 +353,14 @@ public partial class ValueConverter
       return this.inner.ToInt16();
     }
 
-    public override int ToInt322()
+    public override int ToInt32()
     {
-      return this.inner.ToInt322();
+      return this.inner.ToInt32();
     }
 
-    public override long ToInt642()
+    public override long ToInt64()
     {
-      return this.inner.ToInt642();
+      return this.inner.ToInt64();
     }
 
     public override byte ToByte()
@@ -508,9 +508,9 @@ public partial class ValueConverter
       return this.inner.ToUInt16();
     }
 
-    public override int ToInt322()
+    public override int ToInt32()
     {
-      return this.inner.ToInt322();
+      return this.inner.ToInt32();
     }
 
     public override uint ToUInt32()
@@ -518,9 +518,9 @@ public partial class ValueConverter
       return this.inner.ToUInt32();
     }
 
-    public override long ToInt642()
+    public override long ToInt64()
     {
-      return this.inner.ToInt642();
+      return this.inner.ToInt64();
     }
 
     public override ulong ToUInt64()
@@ -544,9 +544,9 @@ public partial class ValueConverter
       // Reads through the wrapped integer at the native width; on 32-bit the int is sign-extended
       // into the long before IntPtr is built.
       if (IntPtr.Size != 4)
-        value = this.ToInt642();
+        value = this.ToInt64();
       else
-        value = this.ToInt322();
+        value = this.ToInt32();
       return new IntPtr(value);
     }
 
@@ -679,12 +679,12 @@ public partial class ValueConverter
       return Marshal.ReadInt16(this.pointer);
     }
 
-    public override int ToInt322()
+    public override int ToInt32()
     {
       return Marshal.ReadInt32(this.pointer);
     }
 
-    public override long ToInt642()
+    public override long ToInt64()
     {
       return Marshal.ReadInt64(this.pointer);
     }

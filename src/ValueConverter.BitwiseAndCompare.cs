@@ -5,9 +5,9 @@ public partial class ValueConverter {
 	private Operand Xor(Operand left, Operand right) {
 		switch (GetBinaryTypeCode(left, right)) {
 			case TypeCode.Int32:
-				return new Int32Value(left.ToInt322() ^ right.ToInt322());
+				return new Int32Value(left.ToInt32() ^ right.ToInt32());
 			case TypeCode.Int64:
-				return new Int64Value(left.ToInt642() ^ right.ToInt642());
+				return new Int64Value(left.ToInt64() ^ right.ToInt64());
 			case TypeCode.Single:
 				// Bitwise ops are not defined on floats: a 32-bit process gets NaN and a 64-bit
 				// process gets 0, so results differ by process bitness.
@@ -22,9 +22,9 @@ public partial class ValueConverter {
 	private Operand Or(Operand left, Operand right) {
 		switch (GetBinaryTypeCode(left, right)) {
 			case TypeCode.Int32:
-				return new Int32Value(left.ToInt322() | right.ToInt322());
+				return new Int32Value(left.ToInt32() | right.ToInt32());
 			case TypeCode.Int64:
-				return new Int64Value(left.ToInt642() | right.ToInt642());
+				return new Int64Value(left.ToInt64() | right.ToInt64());
 			case TypeCode.Single:
 				return new FloatValue(IntPtr.Size == 4 ? float.NaN : 0f);
 			case TypeCode.Double:
@@ -37,9 +37,9 @@ public partial class ValueConverter {
 	private Operand And(Operand left, Operand right) {
 		switch (GetBinaryTypeCode(left, right)) {
 			case TypeCode.Int32:
-				return new Int32Value(left.ToInt322() & right.ToInt322());
+				return new Int32Value(left.ToInt32() & right.ToInt32());
 			case TypeCode.Int64:
-				return new Int64Value(left.ToInt642() & right.ToInt642());
+				return new Int64Value(left.ToInt64() & right.ToInt64());
 			case TypeCode.Single:
 				return new FloatValue(IntPtr.Size == 4 ? float.NaN : 0f);
 			case TypeCode.Double:
@@ -78,13 +78,13 @@ public partial class ValueConverter {
 			if (isUnsigned) {
 				result = left.ToUInt64().CompareTo(right.ToUInt64());
 			} else {
-				result = left.ToInt642().CompareTo(right.ToInt642());
+				result = left.ToInt64().CompareTo(right.ToInt64());
 			}
 		} else if (leftType == TypeCode.Int32 || rightType == TypeCode.Int32) {
 			if (isUnsigned) {
 				result = left.ToUInt32().CompareTo(right.ToUInt32());
 			} else {
-				result = left.ToInt322().CompareTo(right.ToInt322());
+				result = left.ToInt32().CompareTo(right.ToInt32());
 			}
 		}
 
@@ -101,9 +101,9 @@ public partial class ValueConverter {
 	private Operand BitwiseNot(Operand value) {
 		switch (value.GetTypeCode()) {
 			case TypeCode.Int32:
-				return new Int32Value(~value.ToInt322());
+				return new Int32Value(~value.ToInt32());
 			case TypeCode.Int64:
-				return new Int64Value(~value.ToInt642());
+				return new Int64Value(~value.ToInt64());
 			default:
 				throw new InvalidOperationException();
 		}
@@ -114,9 +114,9 @@ public partial class ValueConverter {
 			case TypeCode.Int32:
 				// Negating int.MinValue wraps back to itself in an unchecked context. The same
 				// applies to long.MinValue.
-				return new Int32Value(-value.ToInt322());
+				return new Int32Value(-value.ToInt32());
 			case TypeCode.Int64:
-				return new Int64Value(-value.ToInt642());
+				return new Int64Value(-value.ToInt64());
 			case TypeCode.Single:
 				return new FloatValue(-value.ToSingle());
 			case TypeCode.Double:
@@ -132,15 +132,15 @@ public partial class ValueConverter {
 				if (isUnsigned) {
 					// Masking the count to 0..31 keeps C# shift semantics. For example, a count of
 					// 33 shifts by 1.
-					return new Int32Value((int)(value.ToUInt32() >> (count.ToInt322() & 31)));
+					return new Int32Value((int)(value.ToUInt32() >> (count.ToInt32() & 31)));
 				}
-				return new Int32Value(value.ToInt322() >> (count.ToInt322() & 31));
+				return new Int32Value(value.ToInt32() >> (count.ToInt32() & 31));
 			case TypeCode.Int64:
 				if (isUnsigned) {
 					// The count is read as Int32 even for 64-bit values and masked to 0..63.
-					return new Int64Value((long)(value.ToUInt64() >> (count.ToInt322() & 63)));
+					return new Int64Value((long)(value.ToUInt64() >> (count.ToInt32() & 63)));
 				}
-				return new Int64Value(value.ToInt642() >> (count.ToInt322() & 63));
+				return new Int64Value(value.ToInt64() >> (count.ToInt32() & 63));
 			default:
 				throw new InvalidOperationException();
 		}
@@ -149,9 +149,9 @@ public partial class ValueConverter {
 	private Operand ShiftLeft(Operand value, Operand count) {
 		switch (value.GetTypeCode()) {
 			case TypeCode.Int32:
-				return new Int32Value(value.ToInt322() << (count.ToInt322() & 31));
+				return new Int32Value(value.ToInt32() << (count.ToInt32() & 31));
 			case TypeCode.Int64:
-				return new Int64Value(value.ToInt642() << (count.ToInt322() & 63));
+				return new Int64Value(value.ToInt64() << (count.ToInt32() & 63));
 			default:
 				throw new InvalidOperationException();
 		}

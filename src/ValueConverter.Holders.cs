@@ -113,7 +113,7 @@ public partial class ValueConverter {
 		/// applies to the other narrow holders below.
 		/// </summary>
 		public override Frame AsPrimitive() {
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 		public override sbyte ToSByte() {
 			// Unchecked narrowing keeps the low bits, so 300 becomes 44 and -1 as ushort becomes
@@ -129,7 +129,7 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			return (ushort)shortValue;
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			return shortValue;
 		}
 		public override uint ToUInt32() {
@@ -155,7 +155,7 @@ public partial class ValueConverter {
 			ushortValue = Convert.ToUInt16(value);
 		}
 		public override Frame AsPrimitive() {
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 		public override sbyte ToSByte() {
 			return (sbyte)ushortValue;
@@ -170,7 +170,7 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			return ushortValue;
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			return ushortValue;
 		}
 		public override uint ToUInt32() {
@@ -195,12 +195,12 @@ public partial class ValueConverter {
 			boolValue = Convert.ToBoolean(value);
 		}
 		public override Frame AsPrimitive() {
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 		/// <summary>
 		/// False maps to 0 and true to 1.
 		/// </summary>
-		public override int ToInt322() {
+		public override int ToInt32() {
 			if(!boolValue) {
 				return 0;
 			}
@@ -225,7 +225,7 @@ public partial class ValueConverter {
 			charValue = Convert.ToChar(value);
 		}
 		public override Frame AsPrimitive() {
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 		public override sbyte ToSByte() {
 			// Narrowing keeps the low bits of the UTF-16 code unit, so a character at 0x0141
@@ -241,7 +241,7 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			return charValue;
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			return charValue;
 		}
 		public override uint ToUInt32() {
@@ -266,7 +266,7 @@ public partial class ValueConverter {
 			byteValue = Convert.ToByte(value);
 		}
 		public override Frame AsPrimitive() {
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 		public override sbyte ToSByte() {
 			// Values above 127 wrap, so 200 becomes -56.
@@ -281,7 +281,7 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			return byteValue;
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			return byteValue;
 		}
 		public override uint ToUInt32() {
@@ -306,7 +306,7 @@ public partial class ValueConverter {
 			sbyteValue = Convert.ToSByte(value);
 		}
 		public override Frame AsPrimitive() {
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 		public override sbyte ToSByte() {
 			return sbyteValue;
@@ -321,7 +321,7 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			return (ushort)sbyteValue;
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			return sbyteValue;
 		}
 		public override uint ToUInt32() {
@@ -346,7 +346,7 @@ public partial class ValueConverter {
 			uintValue = Convert.ToUInt32(value);
 		}
 		public override Frame AsPrimitive() {
-			return new Int32Value(ToInt322());
+			return new Int32Value(ToInt32());
 		}
 		public override sbyte ToSByte() {
 			return (sbyte)uintValue;
@@ -360,7 +360,7 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			return (ushort)uintValue;
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			// Values above int.MaxValue wrap to negatives, so 4294967295 becomes -1.
 			return (int)uintValue;
 		}
@@ -390,7 +390,7 @@ public partial class ValueConverter {
 		/// long.MaxValue become negative.
 		/// </summary>
 		public override Frame AsPrimitive() {
-			return new Int64Value(ToInt642());
+			return new Int64Value(ToInt64());
 		}
 		public override sbyte ToSByte() {
 			return (sbyte)ulongValue;
@@ -404,13 +404,13 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			return (ushort)ulongValue;
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			return (int)ulongValue;
 		}
 		public override uint ToUInt32() {
 			return (uint)ulongValue;
 		}
-		public override long ToInt642() {
+		public override long ToInt64() {
 			// Unchecked, so values above long.MaxValue come out negative.
 			return (long)ulongValue;
 		}
@@ -510,11 +510,11 @@ public partial class ValueConverter {
 		public override short ToInt16() {
 			return innerValue.ToInt16();
 		}
-		public override int ToInt322() {
-			return innerValue.ToInt322();
+		public override int ToInt32() {
+			return innerValue.ToInt32();
 		}
-		public override long ToInt642() {
-			return innerValue.ToInt642();
+		public override long ToInt64() {
+			return innerValue.ToInt64();
 		}
 		public override byte ToByte() {
 			return innerValue.ToByte();

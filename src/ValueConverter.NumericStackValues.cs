@@ -69,12 +69,12 @@ public partial class ValueConverter
             return (short)intValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return intValue;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return intValue;
         }
@@ -241,12 +241,12 @@ public partial class ValueConverter
             return (short)longValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)longValue;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return longValue;
         }
@@ -391,12 +391,12 @@ public partial class ValueConverter
             return (short)floatValue;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return (int)floatValue;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return (long)floatValue;
         }
@@ -551,13 +551,13 @@ public partial class ValueConverter
             return (short)d;
         }
 
-        public override int ToInt322()
+        public override int ToInt32()
         {
             double d = doubleValue;
             return (int)d;
         }
 
-        public override long ToInt642()
+        public override long ToInt64()
         {
             double d = doubleValue;
             return (long)d;

@@ -38,14 +38,14 @@ public partial class ValueConverter {
 		public virtual ushort ToUInt16() {
 			return AsPrimitive().ToUInt16();
 		}
-		public virtual int ToInt322() {
-			return AsPrimitive().ToInt322();
+		public virtual int ToInt32() {
+			return AsPrimitive().ToInt32();
 		}
 		public virtual uint ToUInt32() {
 			return AsPrimitive().ToUInt32();
 		}
-		public virtual long ToInt642() {
-			return AsPrimitive().ToInt642();
+		public virtual long ToInt64() {
+			return AsPrimitive().ToInt64();
 		}
 		public virtual ulong ToUInt64() {
 			return AsPrimitive().ToUInt64();
@@ -97,13 +97,13 @@ public partial class ValueConverter {
 		public override ushort ToUInt16() {
 			throw new InvalidOperationException();
 		}
-		public override int ToInt322() {
+		public override int ToInt32() {
 			throw new InvalidOperationException();
 		}
 		public override uint ToUInt32() {
 			throw new InvalidOperationException();
 		}
-		public override long ToInt642() {
+		public override long ToInt64() {
 			throw new InvalidOperationException();
 		}
 		public override ulong ToUInt64() {

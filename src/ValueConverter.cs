@@ -27,8 +27,8 @@ public partial class ValueConverter
 			}
 			else
 			{
-				int left = e.ToInt322();
-				int right = h.ToInt322();
+				int left = e.ToInt32();
+				int right = h.ToInt32();
 				difference = r ? checked(left - right) : left - right;
 			}
 			if (typeCode == TypeCode.Int32)
@@ -51,8 +51,8 @@ public partial class ValueConverter
 			}
 			else
 			{
-				long left = e.ToInt642();
-				long right = h.ToInt642();
+				long left = e.ToInt64();
+				long right = h.ToInt64();
 				difference = r ? checked(left - right) : left - right;
 			}
 			if (typeCode == TypeCode.Int64)
@@ -103,8 +103,8 @@ public partial class ValueConverter
 			}
 			else
 			{
-				int left = e.ToInt322();
-				int right = h.ToInt322();
+				int left = e.ToInt32();
+				int right = h.ToInt32();
 				product = r ? checked(left * right) : left * right;
 			}
 			return new Int32Value(product);
@@ -120,8 +120,8 @@ public partial class ValueConverter
 			}
 			else
 			{
-				long left = e.ToInt642();
-				long right = h.ToInt642();
+				long left = e.ToInt64();
+				long right = h.ToInt64();
 				product = r ? checked(left * right) : left * right;
 			}
 			return new Int64Value(product);
@@ -158,7 +158,7 @@ public partial class ValueConverter
 				return new Int32Value((int)(left / right));
 			}
 			// int.MinValue / -1 throws OverflowException even though no checked context is used.
-			return new Int32Value(e.ToInt322() / h.ToInt322());
+			return new Int32Value(e.ToInt32() / h.ToInt32());
 		case TypeCode.Int64:
 			if (r)
 			{
@@ -166,7 +166,7 @@ public partial class ValueConverter
 				ulong right = h.ToUInt64();
 				return new Int64Value((long)(left / right));
 			}
-			return new Int64Value(e.ToInt642() / h.ToInt642());
+			return new Int64Value(e.ToInt64() / h.ToInt64());
 		case TypeCode.Single:
 		{
 			float left = (r ? e.Normalize() : e).ToSingle();
@@ -195,7 +195,7 @@ public partial class ValueConverter
 				uint right = h.ToUInt32();
 				return new Int32Value((int)(left % right));
 			}
-			return new Int32Value(e.ToInt322() % h.ToInt322());
+			return new Int32Value(e.ToInt32() % h.ToInt32());
 		case TypeCode.Int64:
 			if (r)
 			{
@@ -203,7 +203,7 @@ public partial class ValueConverter
 				ulong right = h.ToUInt64();
 				return new Int64Value((long)(left % right));
 			}
-			return new Int64Value(e.ToInt642() % h.ToInt642());
+			return new Int64Value(e.ToInt64() % h.ToInt64());
 		default:
 			throw new InvalidOperationException();
 		}

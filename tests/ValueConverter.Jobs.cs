@@ -100,11 +100,11 @@ public partial class ValueConverter
 	[Fact]
 	public void NativeValuesReadThroughTheirWidths()
 	{
-		Assert.Equal(-5L, new NativeIntAccessor(new IntPtr(-5)).ToInt642());
+		Assert.Equal(-5L, new NativeIntAccessor(new IntPtr(-5)).ToInt64());
 
 		EnumAccessor small = new EnumAccessor((SmallEnum)200);
 		Assert.Equal(TypeCode.Int32, small.GetTypeCode());
-		Assert.Equal(200, small.ToInt322());
+		Assert.Equal(200, small.ToInt32());
 
 		IntPtr memory = Marshal.AllocHGlobal(8);
 		try

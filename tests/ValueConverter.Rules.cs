@@ -73,7 +73,7 @@ public partial class ValueConverter
 	public void HoldersRefuseWhatTheyCannotHold()
 	{
 		Assert.Throws<InvalidCastException>(() => new ArgumentsValue(null).SetValue("x"));
-		Assert.Throws<InvalidOperationException>(() => new ObjectValue(1).ToInt322());
+		Assert.Throws<InvalidOperationException>(() => new ObjectValue(1).ToInt32());
 
 		IntPtr memory = Marshal.AllocHGlobal(8);
 		try
@@ -85,8 +85,8 @@ public partial class ValueConverter
 			Assert.Throws<ArgumentException>(() => pointer.SetValue(null));
 			pointer.SetValue(-1);
 			PointerOperand reader = new PointerOperand(memory, typeof(int));
-			Assert.Equal(-1, reader.ToInt322());
-			Assert.Equal(0xFFFFFFFFL, reader.ToInt642());
+			Assert.Equal(-1, reader.ToInt32());
+			Assert.Equal(0xFFFFFFFFL, reader.ToInt64());
 		}
 		finally
 		{
