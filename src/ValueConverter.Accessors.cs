@@ -285,9 +285,9 @@ public partial class ValueConverter
       return (void*) this.pointer;
     }
 
-    public override object CastTo(Type targetType, bool flag)
+    public override object CastTo(Type targetType, bool isUnsigned)
     {
-      return this.inner.CastTo(targetType, flag);
+      return this.inner.CastTo(targetType, isUnsigned);
     }
   }
 
@@ -408,9 +408,9 @@ public partial class ValueConverter
       return this.pointer.ToPointer();
     }
 
-    public override object CastTo(Type targetType, bool flag)
+    public override object CastTo(Type targetType, bool isUnsigned)
     {
-      return this.inner.CastTo(targetType, flag);
+      return this.inner.CastTo(targetType, isUnsigned);
     }
   }
 
@@ -561,9 +561,9 @@ public partial class ValueConverter
       return new UIntPtr(value);
     }
 
-    public override object CastTo(Type targetType, bool flag)
+    public override object CastTo(Type targetType, bool isUnsigned)
     {
-      return this.inner.CastTo(targetType, flag);
+      return this.inner.CastTo(targetType, isUnsigned);
     }
   }
 
