@@ -9,8 +9,7 @@ public partial class ValueConverter
   {
     public override void SetValue(object value)
     {
-      ValueConverter.Operand first = this.firstValue;
-      first.SetValue(value);
+      this.firstValue.SetValue(value);
       // Order matters: the first operand is written before the second, and the second receives
       // whatever the first reads back after its own conversion, not the raw incoming value.
       this.secondValue.SetValue(this.firstValue.GetValue());
@@ -36,8 +35,7 @@ public partial class ValueConverter
 
     public override Type GetNativeType()
     {
-      FieldInfo field = this.fieldInfo;
-      return field.FieldType;
+      return this.fieldInfo.FieldType;
     }
 
     public override ValueConverter.Operand Copy()
@@ -52,9 +50,7 @@ public partial class ValueConverter
 
     public override void SetValue(object value)
     {
-      FieldInfo field = this.fieldInfo;
-      object target = this.instance;
-      field.SetValue(target, value);
+      this.fieldInfo.SetValue(this.instance, value);
     }
   }
 
@@ -71,9 +67,8 @@ public partial class ValueConverter
 
     public override Type GetNativeType()
     {
-      Array target = this.array;
       // For an array of int, this is typeof(int).
-      return target.GetType().GetElementType();
+      return this.array.GetType().GetElementType();
     }
 
     public override ValueConverter.Operand Copy()
@@ -88,21 +83,15 @@ public partial class ValueConverter
 
     public override void SetValue(object value)
     {
-      Array target = this.array;
-      target.SetValue(value, this.index);
+      this.array.SetValue(value, this.index);
     }
 
     public override UIntPtr ToNativeUInt()
     {
-      string empty = string.Empty;
-      Type returnType = typeof (UIntPtr);
-      Type[] parameterTypes = new Type[2];
-      parameterTypes[0] = this.array.GetType();
-      parameterTypes[1] = typeof (int);
-      Module module = typeof (ValueConverter).Module;
       // The final true argument lets the emitted code skip JIT visibility checks; the method is
       // attached to the ValueConverter module.
-      DynamicMethod dynamicMethod = new DynamicMethod(empty, returnType, parameterTypes, module, true);
+      DynamicMethod dynamicMethod = new DynamicMethod(string.Empty, typeof (UIntPtr),
+        new Type[] { this.array.GetType(), typeof (int) }, typeof (ValueConverter).Module, true);
       ILGenerator ilGenerator = dynamicMethod.GetILGenerator();
       // Emits a dynamic method (array, index) => (UIntPtr)&array[index]. The address is of an
       // element inside a managed array that is not pinned once the call returns, so the garbage
@@ -112,11 +101,7 @@ public partial class ValueConverter
       ilGenerator.Emit(OpCodes.Ldelema, this.array.GetType().GetElementType());
       ilGenerator.Emit(OpCodes.Conv_U);
       ilGenerator.Emit(OpCodes.Ret);
-      object[] parameters = new object[2];
-      parameters[0] = this.array;
-      parameters[1] = this.index;
-      object result = dynamicMethod.Invoke(null, parameters);
-      return (UIntPtr) result;
+      return (UIntPtr) dynamicMethod.Invoke(null, new object[] { this.array, this.index });
     }
   }
 
@@ -136,8 +121,7 @@ public partial class ValueConverter
 
     public override ValueConverter.Operand Copy()
     {
-      MethodBase target = this.method;
-      return new ValueConverter.MethodBaseAccessor(target);
+      return new ValueConverter.MethodBaseAccessor(this.method);
     }
 
     public override object GetValue()
@@ -149,21 +133,19 @@ public partial class ValueConverter
     {
       // Casting a non-MethodBase value throws InvalidCastException; null is accepted and makes
       // ToBoolean false.
-      MethodBase methodBase = (MethodBase) value;
-      this.method = methodBase;
+      this.method = (MethodBase) value;
     }
 
     public override bool ToBoolean()
     {
-      return (object) this.method != null;
+      return this.method != null;
     }
 
     public override IntPtr ToNativeInt()
     {
       // Returns the entry address of the method's compiled code; this may cause the method to be
       // compiled first.
-      RuntimeMethodHandle runtimeMethodHandle = this.method.MethodHandle;
-      return runtimeMethodHandle.GetFunctionPointer();
+      return this.method.MethodHandle.GetFunctionPointer();
     }
   }
 
@@ -198,8 +180,7 @@ public partial class ValueConverter
 
     public override ValueConverter.Operand Copy()
     {
-      IntPtr target = this.pointer;
-      return new ValueConverter.NativeIntAccessor(target);
+      return new ValueConverter.NativeIntAccessor(this.pointer);
     }
 
     public override object GetValue()
@@ -323,8 +304,7 @@ public partial class ValueConverter
 
     public override ValueConverter.Operand Copy()
     {
-      UIntPtr target = this.pointer;
-      return new ValueConverter.NativeUIntAccessor(target);
+      return new ValueConverter.NativeUIntAccessor(this.pointer);
     }
 
     public override object GetValue()
@@ -435,17 +415,17 @@ public partial class ValueConverter
         case TypeCode.SByte:
         case TypeCode.Int16:
         case TypeCode.Int32:
-          return new ValueConverter.Int32Value(Convert.ToInt32((object) value));
+          return new ValueConverter.Int32Value(Convert.ToInt32(value));
         case TypeCode.Byte:
         case TypeCode.UInt16:
         case TypeCode.UInt32:
           // Unsigned 32-bit values are reinterpreted, so uint.MaxValue is stored as -1.
-          return new ValueConverter.Int32Value((int) Convert.ToUInt32((object) value));
+          return new ValueConverter.Int32Value((int) Convert.ToUInt32(value));
         case TypeCode.Int64:
-          return new ValueConverter.Int64Value(Convert.ToInt64((object) value));
+          return new ValueConverter.Int64Value(Convert.ToInt64(value));
         case TypeCode.UInt64:
           // Unsigned 64-bit values above long.MaxValue wrap to negative.
-          return new ValueConverter.Int64Value((long) Convert.ToUInt64((object) value));
+          return new ValueConverter.Int64Value((long) Convert.ToUInt64(value));
         default:
           throw new InvalidOperationException();
       }

@@ -463,8 +463,7 @@ public partial class ValueConverter {
 		private static unsafe Operand FromObject(object value) {
 			IntPtr address;
 			if(value != null) {
-				void* pointer = Pointer.Unbox(value);
-				address = new IntPtr(pointer);
+				address = new IntPtr(Pointer.Unbox(value));
 			} else {
 				address = IntPtr.Zero;
 			}

@@ -170,7 +170,7 @@ public partial class ValueConverter
     }
 
     /// <summary>
-    /// Holds a 64-bit signed value. The To* members truncate silently, while ChangeType checks for
+    /// Holds a 64-bit signed value. The To* members truncate silently, while CastTo checks for
     /// overflow.
     /// </summary>
     private sealed class Int64Value : Frame
@@ -534,70 +534,59 @@ public partial class ValueConverter
 
         public override bool ToBoolean()
         {
-            double d = doubleValue;
             // Zero gives false. NaN and nonzero values give true.
-            return System.Convert.ToBoolean(d);
+            return Convert.ToBoolean(doubleValue);
         }
 
         public override sbyte ToSByte()
         {
-            double d = doubleValue;
-            return (sbyte)d;
+            return (sbyte)doubleValue;
         }
 
         public override short ToInt16()
         {
-            double d = doubleValue;
-            return (short)d;
+            return (short)doubleValue;
         }
 
         public override int ToInt32()
         {
-            double d = doubleValue;
-            return (int)d;
+            return (int)doubleValue;
         }
 
         public override long ToInt64()
         {
-            double d = doubleValue;
-            return (long)d;
+            return (long)doubleValue;
         }
 
         public override char ToChar()
         {
-            double d = doubleValue;
-            return (char)d;
+            return (char)doubleValue;
         }
 
         public override byte ToByte()
         {
-            double d = doubleValue;
-            return (byte)d;
+            return (byte)doubleValue;
         }
 
         public override ushort ToUInt16()
         {
-            double d = doubleValue;
-            return (ushort)d;
+            return (ushort)doubleValue;
         }
 
         public override uint ToUInt32()
         {
-            double d = doubleValue;
-            return (uint)d;
+            return (uint)doubleValue;
         }
 
         public override ulong ToUInt64()
         {
-            double d = doubleValue;
-            return (ulong)d;
+            return (ulong)doubleValue;
         }
 
         public override float ToSingle()
         {
-            double d = doubleValue;
             // Values beyond float's range become infinity.
-            return (float)d;
+            return (float)doubleValue;
         }
 
         public override double ToDouble()
