@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 public partial class ValueConverter
 {
-  private sealed partial class ChainedAccessor : ValueConverter.PrimitiveValueBase
+  private sealed partial class ChainedAccessor : PrimitiveValueBase
   {
     public override void SetValue(object value)
     {
@@ -22,7 +22,7 @@ public partial class ValueConverter
     }
   }
 
-  private sealed class FieldAccessor : ValueConverter.PrimitiveValueBase
+  private sealed class FieldAccessor : PrimitiveValueBase
   {
     private FieldInfo fieldInfo;
     private object instance;
@@ -38,9 +38,9 @@ public partial class ValueConverter
       return this.fieldInfo.FieldType;
     }
 
-    public override ValueConverter.Operand Copy()
+    public override Operand Copy()
     {
-      return new ValueConverter.FieldAccessor(this.fieldInfo, this.instance);
+      return new FieldAccessor(this.fieldInfo, this.instance);
     }
 
     public override object GetValue()
@@ -54,7 +54,7 @@ public partial class ValueConverter
     }
   }
 
-  private sealed class ArrayElementAccessor : ValueConverter.PrimitiveValueBase
+  private sealed class ArrayElementAccessor : PrimitiveValueBase
   {
     private Array array;
     private int index;
@@ -71,9 +71,9 @@ public partial class ValueConverter
       return this.array.GetType().GetElementType();
     }
 
-    public override ValueConverter.Operand Copy()
+    public override Operand Copy()
     {
-      return new ValueConverter.ArrayElementAccessor(this.array, this.index);
+      return new ArrayElementAccessor(this.array, this.index);
     }
 
     public override object GetValue()
@@ -105,7 +105,7 @@ public partial class ValueConverter
     }
   }
 
-  private sealed class MethodBaseAccessor : ValueConverter.Frame
+  private sealed class MethodBaseAccessor : Frame
   {
     private MethodBase method;
 
@@ -119,9 +119,9 @@ public partial class ValueConverter
       return typeof (MethodBase);
     }
 
-    public override ValueConverter.Operand Copy()
+    public override Operand Copy()
     {
-      return new ValueConverter.MethodBaseAccessor(this.method);
+      return new MethodBaseAccessor(this.method);
     }
 
     public override object GetValue()
@@ -149,23 +149,23 @@ public partial class ValueConverter
     }
   }
 
-  private sealed partial class NativeIntAccessor : ValueConverter.Frame
+  private sealed partial class NativeIntAccessor : Frame
   {
     private IntPtr pointer;
-    private ValueConverter.Operand inner;
+    private Operand inner;
 
     public NativeIntAccessor(IntPtr pointer)
     {
       this.SetValue(pointer);
     }
 
-    private static ValueConverter.Operand WrapIntPtr(IntPtr value)
+    private static Operand WrapIntPtr(IntPtr value)
     {
       // Picks the operand width from the process bitness so the numeric conversions below follow
       // the real pointer size.
       if (IntPtr.Size == 4)
-        return new ValueConverter.Int32Value(value.ToInt32());
-      return new ValueConverter.Int64Value(value.ToInt64());
+        return new Int32Value(value.ToInt32());
+      return new Int64Value(value.ToInt64());
     }
 
     public override Type GetNativeType()
@@ -178,9 +178,9 @@ public partial class ValueConverter
       return this.inner.GetTypeCode();
     }
 
-    public override ValueConverter.Operand Copy()
+    public override Operand Copy()
     {
-      return new ValueConverter.NativeIntAccessor(this.pointer);
+      return new NativeIntAccessor(this.pointer);
     }
 
     public override object GetValue()
@@ -193,7 +193,7 @@ public partial class ValueConverter
       // The pointer and its integer wrapper are replaced together so the conversions stay
       // consistent with GetValue.
       this.pointer = (IntPtr) value;
-      this.inner = ValueConverter.NativeIntAccessor.WrapIntPtr(this.pointer);
+      this.inner = WrapIntPtr(this.pointer);
     }
 
     public override bool ToBoolean()
@@ -272,24 +272,24 @@ public partial class ValueConverter
     }
   }
 
-  private sealed partial class NativeUIntAccessor : ValueConverter.Frame
+  private sealed partial class NativeUIntAccessor : Frame
   {
     private UIntPtr pointer;
-    private ValueConverter.Operand inner;
+    private Operand inner;
 
     public NativeUIntAccessor(UIntPtr pointer)
     {
       this.SetValue(pointer);
     }
 
-    private static ValueConverter.Operand WrapUIntPtr(UIntPtr value)
+    private static Operand WrapUIntPtr(UIntPtr value)
     {
       // On a 32-bit process the unsigned pointer is reinterpreted as a signed int, so 0xFFFFFFFF
       // becomes Int32Value(-1); the 64-bit path does the same with long.
       if (IntPtr.Size == 4)
-        return new ValueConverter.Int32Value((int) value.ToUInt32());
+        return new Int32Value((int) value.ToUInt32());
       // Values above long.MaxValue wrap to negative, e.g. ulong.MaxValue becomes -1.
-      return new ValueConverter.Int64Value((long) value.ToUInt64());
+      return new Int64Value((long) value.ToUInt64());
     }
 
     public override Type GetNativeType()
@@ -302,9 +302,9 @@ public partial class ValueConverter
       return this.inner.GetTypeCode();
     }
 
-    public override ValueConverter.Operand Copy()
+    public override Operand Copy()
     {
-      return new ValueConverter.NativeUIntAccessor(this.pointer);
+      return new NativeUIntAccessor(this.pointer);
     }
 
     public override object GetValue()
@@ -315,7 +315,7 @@ public partial class ValueConverter
     public override void SetValue(object value)
     {
       this.pointer = (UIntPtr) value;
-      this.inner = ValueConverter.NativeUIntAccessor.WrapUIntPtr(this.pointer);
+      this.inner = WrapUIntPtr(this.pointer);
     }
 
     public override bool ToBoolean()
@@ -394,10 +394,10 @@ public partial class ValueConverter
     }
   }
 
-  private sealed partial class EnumAccessor : ValueConverter.Frame
+  private sealed partial class EnumAccessor : Frame
   {
     private Enum enumValue;
-    private ValueConverter.Operand inner;
+    private Operand inner;
 
     public EnumAccessor(Enum value)
     {
@@ -408,24 +408,24 @@ public partial class ValueConverter
     /// Maps an enum onto the interpreter's two integer widths by its underlying type; any other
     /// underlying type, such as char or bool, throws.
     /// </summary>
-    private static ValueConverter.Operand WrapEnum(Enum value)
+    private static Operand WrapEnum(Enum value)
     {
       switch (value.GetTypeCode())
       {
         case TypeCode.SByte:
         case TypeCode.Int16:
         case TypeCode.Int32:
-          return new ValueConverter.Int32Value(Convert.ToInt32(value));
+          return new Int32Value(Convert.ToInt32(value));
         case TypeCode.Byte:
         case TypeCode.UInt16:
         case TypeCode.UInt32:
           // Unsigned 32-bit values are reinterpreted, so uint.MaxValue is stored as -1.
-          return new ValueConverter.Int32Value((int) Convert.ToUInt32(value));
+          return new Int32Value((int) Convert.ToUInt32(value));
         case TypeCode.Int64:
-          return new ValueConverter.Int64Value(Convert.ToInt64(value));
+          return new Int64Value(Convert.ToInt64(value));
         case TypeCode.UInt64:
           // Unsigned 64-bit values above long.MaxValue wrap to negative.
-          return new ValueConverter.Int64Value((long) Convert.ToUInt64(value));
+          return new Int64Value((long) Convert.ToUInt64(value));
         default:
           throw new InvalidOperationException();
       }
@@ -434,7 +434,7 @@ public partial class ValueConverter
     /// <summary>
     /// Normalizing an enum yields the plain integer operand, which drops the enum type.
     /// </summary>
-    public override ValueConverter.Operand Normalize()
+    public override Operand Normalize()
     {
       return this.inner.Normalize();
     }
@@ -449,9 +449,9 @@ public partial class ValueConverter
       return this.inner.GetTypeCode();
     }
 
-    public override ValueConverter.Operand Copy()
+    public override Operand Copy()
     {
-      return new ValueConverter.EnumAccessor(this.enumValue);
+      return new EnumAccessor(this.enumValue);
     }
 
     public override object GetValue()
@@ -465,7 +465,7 @@ public partial class ValueConverter
       if (value == null)
         throw new ArgumentException();
       this.enumValue = (Enum) value;
-      this.inner = ValueConverter.EnumAccessor.WrapEnum(this.enumValue);
+      this.inner = WrapEnum(this.enumValue);
     }
 
     public override byte ToByte()
@@ -547,7 +547,7 @@ public partial class ValueConverter
     }
   }
 
-  private sealed partial class PointerOperand : ValueConverter.PrimitiveValueBase
+  private sealed partial class PointerOperand : PrimitiveValueBase
   {
     private IntPtr pointer;
     private Type type;
@@ -571,9 +571,9 @@ public partial class ValueConverter
       return TypeCode.Empty;
     }
 
-    public override ValueConverter.Operand Copy()
+    public override Operand Copy()
     {
-      return new ValueConverter.PointerOperand(this.pointer, this.type);
+      return new PointerOperand(this.pointer, this.type);
     }
 
     /// <summary>
