@@ -6,7 +6,7 @@ using Xunit;
 public partial class ValueConverter
 {
 	[Fact]
-	public void JoinedConversionsMatchTheirSiblings()
+	public void NumericStackValuesCastAndAssignByTheirTargets()
 	{
 		Assert.Equal((object)4294967295UL, new Int32Value(-1).CastTo(typeof(ulong), true));
 		Assert.Throws<OverflowException>(() => new Int32Value(-1).CastTo(typeof(ulong), false));
