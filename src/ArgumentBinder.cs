@@ -2,15 +2,14 @@ using System;
 
 public partial class ArgumentBinder
 {
-    private StackValue BitwiseXor(StackValue e, StackValue h)
+    private StackValue BitwiseXor(StackValue left, StackValue right)
     {
-        var r = MergeTypeCodes(e, h);
-        switch (r)
+        switch (MergeTypeCodes(left, right))
         {
             case TypeCode.Int32:
-                return new Int32Value(e.ToInt322() ^ h.ToInt322());
+                return new Int32Value(left.ToInt322() ^ right.ToInt322());
             case TypeCode.Int64:
-                return new Int64Value(e.ToInt642() ^ h.ToInt642());
+                return new Int64Value(left.ToInt642() ^ right.ToInt642());
             case TypeCode.Single:
                 // Floating operands have no bitwise result: a 32-bit process yields NaN and a
                 // 64-bit process yields zero.
@@ -22,15 +21,14 @@ public partial class ArgumentBinder
         }
     }
 
-    private StackValue BitwiseOr(StackValue e, StackValue h)
+    private StackValue BitwiseOr(StackValue left, StackValue right)
     {
-        var r = MergeTypeCodes(e, h);
-        switch (r)
+        switch (MergeTypeCodes(left, right))
         {
             case TypeCode.Int32:
-                return new Int32Value(e.ToInt322() | h.ToInt322());
+                return new Int32Value(left.ToInt322() | right.ToInt322());
             case TypeCode.Int64:
-                return new Int64Value(e.ToInt642() | h.ToInt642());
+                return new Int64Value(left.ToInt642() | right.ToInt642());
             case TypeCode.Single:
                 // Same pointer-size rule as in BitwiseXor for floating operands.
                 return new FloatValue(IntPtr.Size == 4 ? float.NaN : 0f);
@@ -41,15 +39,14 @@ public partial class ArgumentBinder
         }
     }
 
-    private StackValue BitwiseAnd(StackValue e, StackValue h)
+    private StackValue BitwiseAnd(StackValue left, StackValue right)
     {
-        var r = MergeTypeCodes(e, h);
-        switch (r)
+        switch (MergeTypeCodes(left, right))
         {
             case TypeCode.Int32:
-                return new Int32Value(e.ToInt322() & h.ToInt322());
+                return new Int32Value(left.ToInt322() & right.ToInt322());
             case TypeCode.Int64:
-                return new Int64Value(e.ToInt642() & h.ToInt642());
+                return new Int64Value(left.ToInt642() & right.ToInt642());
             case TypeCode.Single:
                 // Same pointer-size rule as in BitwiseXor for floating operands.
                 return new FloatValue(IntPtr.Size == 4 ? float.NaN : 0f);
@@ -61,53 +58,53 @@ public partial class ArgumentBinder
     }
 
     /// <summary>
-    /// r selects an unsigned comparison for integers, and s is returned when no branch below
-    /// matches a type.
+    /// isUnsigned selects an unsigned comparison for integers, and defaultResult is returned when
+    /// no branch below matches a type.
     /// </summary>
-    private int CompareValues(StackValue e, StackValue h, bool r, int s)
+    private int CompareValues(StackValue left, StackValue right, bool isUnsigned, int defaultResult)
     {
-        var result = s;
-        var t = e.GetTypeCode();
-        var u = h.GetTypeCode();
+        var result = defaultResult;
+        var leftType = left.GetTypeCode();
+        var rightType = right.GetTypeCode();
         // Any object operand forces a reference comparison: identical references give 0, a
         // non-null right gives -1, and otherwise 1.
-        if (t == TypeCode.Object || u == TypeCode.Object)
+        if (leftType == TypeCode.Object || rightType == TypeCode.Object)
         {
-            var left = e.ToObject();
-            var right = h.ToObject();
-            if (left == right)
+            var leftValue = left.ToObject();
+            var rightValue = right.ToObject();
+            if (leftValue == rightValue)
                 return 0;
-            if (right != null)
+            if (rightValue != null)
                 return -1;
             return 1;
         }
 
         // The wider type wins. Double is checked before Single, then Int64, then Int32, so mixed
         // operands are compared in the widest type present.
-        if (t == TypeCode.Double || u == TypeCode.Double)
+        if (leftType == TypeCode.Double || rightType == TypeCode.Double)
         {
             // Double.CompareTo orders NaN below every number and treats two NaNs as equal.
-            result = e.ToDouble().CompareTo(h.ToDouble());
+            result = left.ToDouble().CompareTo(right.ToDouble());
         }
-        else if (t == TypeCode.Single || u == TypeCode.Single)
+        else if (leftType == TypeCode.Single || rightType == TypeCode.Single)
         {
-            result = e.ToSingle().CompareTo(h.ToSingle());
+            result = left.ToSingle().CompareTo(right.ToSingle());
         }
-        else if (t == TypeCode.Int64 || u == TypeCode.Int64)
+        else if (leftType == TypeCode.Int64 || rightType == TypeCode.Int64)
         {
-            // When r is set, negative values compare as large unsigned numbers, so -1 is greater
-            // than 1.
-            if (r)
-                result = e.ToUInt64().CompareTo(h.ToUInt64());
+            // When isUnsigned is set, negative values compare as large unsigned numbers, so -1 is
+            // greater than 1.
+            if (isUnsigned)
+                result = left.ToUInt64().CompareTo(right.ToUInt64());
             else
-                result = e.ToInt642().CompareTo(h.ToInt642());
+                result = left.ToInt642().CompareTo(right.ToInt642());
         }
-        else if (t == TypeCode.Int32 || u == TypeCode.Int32)
+        else if (leftType == TypeCode.Int32 || rightType == TypeCode.Int32)
         {
-            if (r)
-                result = e.ToUInt32().CompareTo(h.ToUInt32());
+            if (isUnsigned)
+                result = left.ToUInt32().CompareTo(right.ToUInt32());
             else
-                result = e.ToInt322().CompareTo(h.ToInt322());
+                result = left.ToInt322().CompareTo(right.ToInt322());
         }
 
         // CompareTo may return any magnitude, so the result is clamped to -1, 0 or 1.
@@ -118,87 +115,80 @@ public partial class ArgumentBinder
         return result;
     }
 
-    private StackValue BitwiseNot(StackValue e)
+    private StackValue BitwiseNot(StackValue value)
     {
-        var r = e.GetTypeCode();
-        if (r == TypeCode.Int32)
+        var typeCode = value.GetTypeCode();
+        if (typeCode == TypeCode.Int32)
         {
-            return new Int32Value(~e.ToInt322());
+            return new Int32Value(~value.ToInt322());
         }
 
-        if (r == TypeCode.Int64)
+        if (typeCode == TypeCode.Int64)
         {
-            var s = e.ToInt642();
-            return new Int64Value(~s);
+            return new Int64Value(~value.ToInt642());
         }
 
         throw new InvalidOperationException();
     }
 
-    private StackValue Negate(StackValue e)
+    private StackValue Negate(StackValue value)
     {
-        var r = e.GetTypeCode();
-        switch (r)
+        switch (value.GetTypeCode())
         {
             case TypeCode.Int32:
             {
-                var z = e.ToInt322();
                 // In an unchecked context, negating int.MinValue yields int.MinValue.
-                return new Int32Value(-z);
+                return new Int32Value(-value.ToInt322());
             }
             case TypeCode.Int64:
             {
-                var w = e.ToInt642();
-                return new Int64Value(-w);
+                return new Int64Value(-value.ToInt642());
             }
             case TypeCode.Single:
             {
-                var x = e.ToSingle();
-                return new FloatValue(-x);
+                return new FloatValue(-value.ToSingle());
             }
             case TypeCode.Double:
             {
-                var y = e.ToDouble();
-                return new DoubleValue(-y);
+                return new DoubleValue(-value.ToDouble());
             }
         }
 
         throw new InvalidOperationException();
     }
 
-    private StackValue ShiftRight(StackValue e, StackValue h, bool r)
+    private StackValue ShiftRight(StackValue value, StackValue count, bool isUnsigned)
     {
-        var s = e.GetTypeCode();
-        if (s == TypeCode.Int32)
+        var typeCode = value.GetTypeCode();
+        if (typeCode == TypeCode.Int32)
         {
             // The unsigned path shifts in zero bits, and the cast back keeps the bit pattern. For
             // example, -8 >> 1 gives 0x7FFFFFFC.
-            if (r)
-                return new Int32Value((int)(e.ToUInt32() >> (h.ToInt322() & 0x1F)));
-            return new Int32Value(e.ToInt322() >> (h.ToInt322() & 0x1F));
+            if (isUnsigned)
+                return new Int32Value((int)(value.ToUInt32() >> (count.ToInt322() & 0x1F)));
+            return new Int32Value(value.ToInt322() >> (count.ToInt322() & 0x1F));
         }
 
-        if (s == TypeCode.Int64)
+        if (typeCode == TypeCode.Int64)
         {
-            if (r)
-                return new Int64Value((long)(e.ToUInt64() >> (h.ToInt322() & 0x3F)));
-            return new Int64Value(e.ToInt642() >> (h.ToInt322() & 0x3F));
+            if (isUnsigned)
+                return new Int64Value((long)(value.ToUInt64() >> (count.ToInt322() & 0x3F)));
+            return new Int64Value(value.ToInt642() >> (count.ToInt322() & 0x3F));
         }
 
         throw new InvalidOperationException();
     }
 
-    private StackValue ShiftLeft(StackValue e, StackValue h)
+    private StackValue ShiftLeft(StackValue value, StackValue count)
     {
-        var r = e.GetTypeCode();
-        switch (r)
+        switch (value.GetTypeCode())
         {
             case TypeCode.Int32:
                 // The count is masked as in ShiftRight, and bits shifted past the top are
                 // discarded.
-                return new Int32Value(e.ToInt322() << (h.ToInt322() & 0x1F));
+                return new Int32Value(value.ToInt322() << (count.ToInt322() & 0x1F));
             case TypeCode.Int64:
-                return new Int64Value(e.ToInt642() << (h.ToInt322() & 0x3F));
+                return new Int64Value(value.ToInt642() << (count.ToInt322() & 0x3F));
         }
 
         throw new InvalidOperationException();

@@ -84,11 +84,11 @@ public partial class ArgumentInvoker
             return this.text;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
             // Null stays null instead of becoming an empty string; any other value goes through
             // Convert.ToString.
-            this.text = e == null ? null : System.Convert.ToString(e);
+            this.text = value == null ? null : System.Convert.ToString(value);
         }
 
         public override bool ToBoolean()
@@ -107,9 +107,9 @@ public partial class ArgumentInvoker
 
     private sealed class Int16Value : ArgumentInvoker.Operand
     {
-        public Int16Value(short e)
+        public Int16Value(short value)
         {
-            this.shortValue = e;
+            this.shortValue = value;
         }
 
         public override Type GetClrType()
@@ -127,9 +127,9 @@ public partial class ArgumentInvoker
             return this.shortValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.shortValue = System.Convert.ToInt16(e);
+            this.shortValue = System.Convert.ToInt16(value);
         }
 
         /// <summary>
@@ -194,9 +194,9 @@ public partial class ArgumentInvoker
             return this.ushortValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.ushortValue = System.Convert.ToUInt16(e);
+            this.ushortValue = System.Convert.ToUInt16(value);
         }
 
         public override ArgumentInvoker.Frame AsComputed()
@@ -246,17 +246,17 @@ public partial class ArgumentInvoker
 
         public override ArgumentInvoker.Operand Clone()
         {
-            return new ArgumentInvoker.BoolValue(this.flag);
+            return new ArgumentInvoker.BoolValue(this.boolValue);
         }
 
         public override object GetValue()
         {
-            return this.flag;
+            return this.boolValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.flag = System.Convert.ToBoolean(e);
+            this.boolValue = System.Convert.ToBoolean(value);
         }
 
         public override ArgumentInvoker.Frame AsComputed()
@@ -267,10 +267,10 @@ public partial class ArgumentInvoker
         public override int ToInt322()
         {
             // Booleans compute as 1 or 0.
-            return this.flag ? 1 : 0;
+            return this.boolValue ? 1 : 0;
         }
 
-        private bool flag;
+        private bool boolValue;
     }
 
     private sealed partial class CharValue : ArgumentInvoker.Operand
@@ -290,9 +290,9 @@ public partial class ArgumentInvoker
             return this.charValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.charValue = System.Convert.ToChar(e);
+            this.charValue = System.Convert.ToChar(value);
         }
 
         public override ArgumentInvoker.Frame AsComputed()
@@ -336,9 +336,9 @@ public partial class ArgumentInvoker
 
     private sealed class ByteValue : ArgumentInvoker.Operand
     {
-        public ByteValue(byte e)
+        public ByteValue(byte value)
         {
-            this.byteValue = e;
+            this.byteValue = value;
         }
 
         public override Type GetClrType()
@@ -356,9 +356,9 @@ public partial class ArgumentInvoker
             return this.byteValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.byteValue = System.Convert.ToByte(e);
+            this.byteValue = System.Convert.ToByte(value);
         }
 
         public override ArgumentInvoker.Frame AsComputed()
@@ -416,9 +416,9 @@ public partial class ArgumentInvoker
             return this.sbyteValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.sbyteValue = System.Convert.ToSByte(e);
+            this.sbyteValue = System.Convert.ToSByte(value);
         }
 
         public override ArgumentInvoker.Frame AsComputed()
@@ -462,9 +462,9 @@ public partial class ArgumentInvoker
 
     private sealed class UInt32Value : ArgumentInvoker.Operand
     {
-        public UInt32Value(uint e)
+        public UInt32Value(uint value)
         {
-            this.uintValue = e;
+            this.uintValue = value;
         }
 
         public override Type GetClrType()
@@ -482,9 +482,9 @@ public partial class ArgumentInvoker
             return this.uintValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.uintValue = System.Convert.ToUInt32(e);
+            this.uintValue = System.Convert.ToUInt32(value);
         }
 
         public override ArgumentInvoker.Frame AsComputed()
@@ -543,9 +543,9 @@ public partial class ArgumentInvoker
             return this.ulongValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.ulongValue = System.Convert.ToUInt64(e);
+            this.ulongValue = System.Convert.ToUInt64(value);
         }
 
         public override ArgumentInvoker.Frame AsComputed()
@@ -621,9 +621,9 @@ public partial class ArgumentInvoker
             return this.content;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.content = e;
+            this.content = value;
         }
 
         public override bool ToBoolean()
@@ -636,11 +636,11 @@ public partial class ArgumentInvoker
 
     private sealed partial class PointerValue : ArgumentInvoker.Frame
     {
-        private unsafe static ArgumentInvoker.Operand WrapPointer(object e)
+        private unsafe static ArgumentInvoker.Operand WrapPointer(object value)
         {
             // A null pointer object maps to zero, so conversions on an unset pointer yield 0
             // rather than throwing.
-            IntPtr pointer = e != null ? new IntPtr(Pointer.Unbox(e)) : IntPtr.Zero;
+            IntPtr pointer = value != null ? new IntPtr(Pointer.Unbox(value)) : IntPtr.Zero;
             // The wrapper width follows the process bitness, so narrowing conversions through
             // inner match the native pointer size.
             if (IntPtr.Size == 4)
@@ -678,12 +678,12 @@ public partial class ArgumentInvoker
             return this.target;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.target = e;
+            this.target = value;
             // inner must be refreshed together with target; every numeric conversion and
             // ChangeType below reads inner, not target.
-            this.inner = WrapPointer(e);
+            this.inner = WrapPointer(value);
         }
 
         public override bool ToBoolean()
@@ -794,14 +794,14 @@ public partial class ArgumentInvoker
             return this.structValue;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
             // Null is allowed; any reference type is rejected.
-            if (e != null && !(e is ValueType))
+            if (value != null && !(value is ValueType))
             {
                 throw new ArgumentException();
             }
-            this.structValue = e;
+            this.structValue = value;
         }
 
         private object structValue;
@@ -825,10 +825,10 @@ public partial class ArgumentInvoker
             return this.array;
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
             // A non-array value throws InvalidCastException from the cast; null is stored as is.
-            this.array = (Array)e;
+            this.array = (Array)value;
         }
 
         public override bool ToBoolean()
@@ -869,9 +869,9 @@ public partial class ArgumentInvoker
             return this.inner.GetValue();
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
-            this.inner.SetValue(e);
+            this.inner.SetValue(value);
         }
 
         public override bool ToBoolean()
@@ -899,11 +899,11 @@ public partial class ArgumentInvoker
             return this.first.GetValue();
         }
 
-        public override void SetValue(object e)
+        public override void SetValue(object value)
         {
             // Second receives the value as first stores it after conversion, not the raw argument,
             // so both end up holding the same converted value.
-            this.first.SetValue(e);
+            this.first.SetValue(value);
             this.second.SetValue(this.first.GetValue());
         }
 

@@ -13,7 +13,7 @@ public partial class Arithmetic
 
 		public override bool AsBoolean()
 		{
-			return afy != null;
+			return value != null;
 		}
 
 		public static IValue CompareValues(IValue left, IValue right)

@@ -27,7 +27,7 @@ public partial class Arithmetic
 
         public override ushort AsUInt16()
         {
-            return (ushort)adz;
+            return (ushort)value;
         }
 
         public static IValue ShiftLeft(IValue left, IValue right)
@@ -75,31 +75,31 @@ public partial class Arithmetic
 
         public override double AsDouble()
         {
-            return adz;
+            return value;
         }
 
         public override ulong AsUInt64()
         {
             // Zero-extends through uint, so -1 becomes 4294967295 rather than
             // 18446744073709551615.
-            return (uint)adz;
+            return (uint)value;
         }
 
         public override IValue Unwrap()
         {
             // Reinterprets the same bits as unsigned; -1 becomes 4294967295.
-            return new UInt32Value((uint)adz);
+            return new UInt32Value((uint)value);
         }
 
         public override float AsSingle()
         {
             // Integers beyond 2^24 may round, e.g. 16777217 becomes 16777216.
-            return adz;
+            return value;
         }
 
         public override IValue Dereference()
         {
-            return new Int32Value(adz);
+            return new Int32Value(value);
         }
 
         public override Type GetValueType()
@@ -148,17 +148,17 @@ public partial class Arithmetic
 
         public override long AsInt64()
         {
-            return adz;
+            return value;
         }
 
         public override short AsInt16()
         {
-            return (short)adz;
+            return (short)value;
         }
 
         public override int AsInt32()
         {
-            return adz;
+            return value;
         }
 
         /// <summary>
@@ -187,7 +187,7 @@ public partial class Arithmetic
         {
             // Convert.ToInt32 throws OverflowException for out-of-range input, rounds fractional
             // values to even (2.5 gives 2) and turns null into 0.
-            adz = Convert.ToInt32(newValue);
+            value = Convert.ToInt32(newValue);
         }
     }
 
